@@ -14,10 +14,10 @@ namespace Torlatix.Nlp.Setup.UI
         public PlanPage()
         {
             // Handlers attach on Loaded, not in the constructor, so planning starts only once the
-            // page is shown; they are never detached, so loading the page again attaches them
-            // again and starts a second plan.
+            // page is shown; they are detached on Unloaded, so a page left behind by a re-plan
+            // no longer handles the engine's callbacks.
             Loaded += PlanPage_Loaded;
-            Unloaded += (sender, e) => this.Log(LogLevel.Verbose, "Unloaded");
+            Unloaded += PlanPage_Unloaded;
             InitializeComponent();
         }
 
@@ -40,6 +40,18 @@ namespace Torlatix.Nlp.Setup.UI
             // Plan must come after every handler is attached, or the engine's first callbacks
             // would go unseen.
             Engine.Plan(Model.InstallAction);
+        }
+
+        void PlanPage_Unloaded(object sender, RoutedEventArgs e)
+        {
+            this.Log(LogLevel.Verbose, "Unloaded");
+
+            App.PlanBegin -= App_PlanBegin;
+            App.PlanPackageBegin -= App_PlanPackageBegin;
+            App.PlanMsiFeature -= App_PlanMsiFeature;
+            App.PlanPackageComplete -= App_PlanPackageComplete;
+            App.PlanComplete -= App_PlanComplete;
+            App.PlanRelatedBundle -= App_PlanRelatedBundle;
         }
 
         /// <summary>

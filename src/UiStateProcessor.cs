@@ -185,7 +185,7 @@ namespace Torlatix.Nlp.Setup.UI
             initServerOptionsPage(model);
             initPlanPage(model);
             initRepairPage();
-            initOutOfSpacePage(model);
+            initOutOfSpacePage();
             initUninstallPage();
             initApplyPage(model);
             initErrorPage(model);
@@ -232,11 +232,9 @@ namespace Torlatix.Nlp.Setup.UI
             AddTransition(typeof (RepairPage), PageExit.Cancel, (Type) null);
         }
 
-        private void initOutOfSpacePage(Model model) {
-            // Back from this page has only one candidate, so Process throws if HasErrors is false.
-            AddTransition(typeof (OutOfSpacePage), PageExit.Back,
-                new[]
-                {new Tuple<Type, Func<bool>>(typeof (ServerOptionsPage), () => model.HasErrors)});
+        private void initOutOfSpacePage() {
+            // Back returns to the destination folder, where another folder can be chosen.
+            AddTransition(typeof (OutOfSpacePage), PageExit.Back, typeof (ServerOptionsPage));
         }
 
         private void initPlanPage(Model model) {

@@ -36,7 +36,7 @@ namespace Torlatix.Nlp.Setup.UI
 			get
 			{
 				long? free = GetFreeBytes();
-				return _requiredBytes > 0 && free.HasValue && _requiredBytes > free.Value;
+				return free.HasValue && _requiredBytes > free.Value;
 			}
 		}
 

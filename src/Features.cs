@@ -102,6 +102,7 @@ namespace Torlatix.Nlp.Setup.UI
         public void ToModel(Model model)
         {
             model.Location = this.Location;
+            model.Feature = this.ServerPackage.IsLocal(ServerFeatureNames.FeatureFiles);
         }
 
         public void FromModel(Model model)

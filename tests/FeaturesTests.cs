@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Xunit;
 
@@ -44,6 +45,19 @@ namespace Torlatix.Nlp.Setup.UI.Tests
         public void PackageNotManagedByFeaturesIsUnknown()
         {
             Assert.Equal(PackageState.Unknown, Detect(PackageState.Present).GetPackageState("Other"));
+        }
+
+        [Fact]
+        public void OptionalFeatureDetectedLocalReachesTheModel()
+        {
+            var features = Detect(PackageState.Present);
+            features.AddFeature(Features.PackageName, Features.ServerFeatureNames.FeatureFiles, FeatureState.Local);
+            // Model's constructor needs App, which does not load here; ToModel only sets its fields.
+            var model = (Model)FormatterServices.GetUninitializedObject(typeof(Model));
+
+            features.ToModel(model);
+
+            Assert.True(model.Feature);
         }
     }
 }

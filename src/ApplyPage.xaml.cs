@@ -13,9 +13,10 @@ namespace Torlatix.Nlp.Setup.UI
     {
         public ApplyPage()
         {
-            // Handlers attach on Loaded, so applying starts only once the page is shown.
+            // Handlers attach on Loaded, so applying starts only once the page is shown; they
+            // are detached on Unloaded, so a page that has been replaced is let go.
             Loaded += ApplyPage_Loaded;
-            Unloaded += (sender, e) => this.Log(LogLevel.Verbose, "Unloaded");
+            Unloaded += ApplyPage_Unloaded;
             InitializeComponent();
 
             var isUninstall = Model.InstallAction == LaunchAction.Uninstall;
@@ -46,6 +47,23 @@ namespace Torlatix.Nlp.Setup.UI
             // Apply must come after every handler is attached, or the engine's first callbacks
             // would go unseen.
             Engine.Apply(new WindowInteropHelper(App.Frame).Handle);
+        }
+
+        void ApplyPage_Unloaded(object sender, RoutedEventArgs e)
+        {
+            this.Log(LogLevel.Verbose, "Unloaded");
+
+            App.ApplyBegin -= App_ApplyBegin;
+            App.CacheAcquireBegin -= App_CacheAcquireBegin;
+            App.CacheAcquireProgress -= App_CacheAcquireProgress;
+            App.CacheAcquireComplete -= App_CacheAcquireComplete;
+            App.CacheVerifyBegin -= App_CacheVerifyBegin;
+            App.CacheVerifyComplete -= App_CacheVerifyComplete;
+            App.ExecutePackageBegin -= App_ExecutePackageBegin;
+            App.ExecutePackageComplete -= App_ExecutePackageComplete;
+            App.Progress -= App_Progress;
+            App.Error -= App_Error;
+            App.ApplyComplete -= App_ApplyComplete;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Torlatix.Nlp.Setup.UI
 			for (var index = 0; index < processesByName.Length; index++)
 			{
 				processIndexdName = index == 0 ? processName : processName + "#" + index;
-				var processId = new PerformanceCounter("Process", "ID Process", processIndexdName);
+				using var processId = new PerformanceCounter("Process", "ID Process", processIndexdName);
 				if ((int)processId.NextValue() == pid)
 				{
 					return processIndexdName;
@@ -43,7 +43,7 @@ namespace Torlatix.Nlp.Setup.UI
 		/// </summary>
 		private static Process FindPidFromIndexedProcessName(string indexedProcessName)
 		{
-			var parentId = 
+			using var parentId = 
 				new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
 			return Process.GetProcessById((int) parentId.NextValue());
 		}
@@ -60,10 +60,7 @@ namespace Torlatix.Nlp.Setup.UI
 		public DetectPage()
 		{
 			Loaded += DetectPage_Loaded;
-			Unloaded += (sender, e) =>
-			{
-				(this).Log(LogLevel.Verbose, "Unloaded");
-			};
+			Unloaded += DetectPage_Unloaded;
 			InitializeComponent();
 		}
 
@@ -72,8 +69,8 @@ namespace Torlatix.Nlp.Setup.UI
 		private Model Model => App.Model;
 
 		/// <summary>
-		/// Handlers are added on every Loaded and never removed, so loading the page again runs
-		/// each detect handler once more.
+		/// Handlers are added on Loaded and removed on Unloaded, so a page that has been replaced
+		/// no longer handles the engine's callbacks.
 		/// </summary>
 		private void DetectPage_Loaded(object sender, RoutedEventArgs e)
 		{
@@ -91,6 +88,21 @@ namespace Torlatix.Nlp.Setup.UI
 			// Detect begins only after all handlers are attached, so no early engine callback is
 			// lost.
 			Engine.Detect();
+		}
+
+		private void DetectPage_Unloaded(object sender, RoutedEventArgs e)
+		{
+			(this).Log(LogLevel.Verbose, "Unloaded");
+			App.DetectBegin -= App_DetectBegin;
+			App.DetectPackageBegin -= App_DetectPackageBegin;
+			App.DetectMsiFeature -= App_DetectMsiFeature;
+			App.DetectPackageComplete -= App_DetectPackageComplete;
+			App.DetectComplete -= App_DetectComplete;
+			App.DetectUpdateBegin -= App_DetectUpdateBegin;
+			App.DetectUpdate -= App_DetectUpdate;
+			App.DetectUpdateComplete -= App_DetectUpdateComplete;
+			App.DetectRelatedBundle -= App_DetectRelatedBundle;
+			App.DetectRelatedMsiPackage -= App_DetectRelatedMsiPackage;
 		}
 
 		private void App_DetectBegin(object sender, DetectBeginEventArgs e)

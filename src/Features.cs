@@ -152,7 +152,7 @@ namespace Torlatix.Nlp.Setup.UI
             // A registry value, when present, overrides the engine's INSTALLDIR.
             Location = App.Current.Engine.StringVariables["INSTALLDIR"];
 
-            RegistryKey configurationRegistryKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, "SOFTWARE\\TORLATIX\\NLP Components\\3.0", false);
+            using RegistryKey configurationRegistryKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, "SOFTWARE\\TORLATIX\\NLP Components\\3.0", false);
             if (configurationRegistryKey != null)
             {
                 var parameters = configurationRegistryKey.GetValue(KeyName_InstallDir);

@@ -29,11 +29,16 @@ namespace Torlatix.Nlp.Setup.UI
 		/// Always true outside full UI. In full UI it is false only when the registry value
 		/// SetupUiDebugMode equals "1", and a missing key or value counts as "0".
 		/// </summary>
-		public bool AutoGoNext =>
-			!IsFullUIMode ||
-			"1" !=
-			(RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, @"SOFTWARE\TORLATIX\NLP Components\3.0", false)
-				?.GetValue("SetupUiDebugMode")?.ToString() ?? "0");
+		public bool AutoGoNext
+		{
+			get
+			{
+				if (!IsFullUIMode)
+					return true;
+				using var key = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, @"SOFTWARE\TORLATIX\NLP Components\3.0", false);
+				return "1" != (key?.GetValue("SetupUiDebugMode")?.ToString() ?? "0");
+			}
+		}
 
 		public bool IsCancelled
 		{
@@ -194,7 +199,7 @@ namespace Torlatix.Nlp.Setup.UI
 			if( App.Current.Engine.StringVariables[ "IS_ALT_BIT_FRS_FOUND" ].Equals( "5" ) )
 				return true;
 
-			var key = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, @"SOFTWARE\TORLATIX\NLP Components\3.0", false);
+			using var key = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, @"SOFTWARE\TORLATIX\NLP Components\3.0", false);
 			bool isLegacyFrsProduct = key != null && ( key.GetValue( "InstallDir" ) != null );
 
 			// True when the registry key lacks an InstallDir value, or the key itself is missing.

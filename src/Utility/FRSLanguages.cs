@@ -148,9 +148,9 @@ namespace Torlatix.Nlp.Setup.UI.Utility
 
         public static int GetLanguageCodeFromRegistry(Model model)
         {
-            var userKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.CurrentUser, Constants.Registry.KeyNLP);
+            using var userKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.CurrentUser, Constants.Registry.KeyNLP);
 
-            var machineKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, Constants.Registry.KeyNLP);
+            using var machineKey = RegistryWrap.OpenRegistryKey(RegistryWrap.KeyLocation.LocalMachine, Constants.Registry.KeyNLP);
 
             // A per-user value overrides the machine-wide one.
             object languageCode = null;

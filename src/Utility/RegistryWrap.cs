@@ -12,12 +12,14 @@ namespace Torlatix.Nlp.Setup.UI.Utility
         public static RegistryKey OpenRegistryKey(KeyLocation location, string subKey, bool writable = false)
         {
             // Returns null if the subkey is missing; callers have to check.
-            return OpenBaseKey(location).OpenSubKey(subKey, writable);
+            using var baseKey = OpenBaseKey(location);
+            return baseKey.OpenSubKey(subKey, writable);
         }
 
         public static RegistryKey CreateRegistryKey(KeyLocation location, string subKey, bool writable = false)
         {
-            return OpenBaseKey(location).CreateSubKey(subKey, writable);
+            using var baseKey = OpenBaseKey(location);
+            return baseKey.CreateSubKey(subKey, writable);
         }
 
         // x64 - 32bit <-> x64 bit
